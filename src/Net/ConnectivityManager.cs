@@ -11,7 +11,6 @@ using System.Runtime.InteropServices;
 using Windows.Networking.Connectivity;
 using NetworkCostType = Torritix.Obviria.FrameworkCore.Net.CostType;
 using WindowsNetworkCostType = Windows.Networking.Connectivity.NetworkCostType;
-using Torritix.Obviria.FrameworkCore.Log;
 
 namespace Torritix.Obviria.FrameworkCore.Net
 {
