@@ -35,7 +35,7 @@ namespace Torritix.Obviria.FrameworkCore.Reflection
         /// </summary>
         /// <param name="objOwner">The instance which from its field the value of the property to access to.</param>
         /// <returns>The return value of the method to access.</returns>
-        protected virtual T GetValue(T objOwner)
+        protected virtual T GetValue(object objOwner)
         {
             return this._GetValue(objOwner);
         }

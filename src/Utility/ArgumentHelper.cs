@@ -253,9 +253,9 @@ namespace Torritix.Obviria.FrameworkCore.Utility
                 foreach (var item in extArgs)
                 {
                     // A token without a colon makes split[1] throw, and a repeated key makes Add
-                    // throw; either way the catch returns an empty dictionary. A value containing
-                    // colons keeps only its part before the second colon.
-                    var split = item.Split(':');
+                    // throw; either way the catch returns an empty dictionary. Only the first colon
+                    // separates key and value, so a value keeps any colons of its own.
+                    var split = item.Split(new[] { ':' }, 2);
                     ExtendedArguments extArg;
 
                     if (Enum.TryParse(split[0], true, out extArg))
@@ -299,8 +299,7 @@ namespace Torritix.Obviria.FrameworkCore.Utility
                     return DateTime.MinValue;
 
                 DateTime launchTime;
-                // Because values are cut at the second colon, a time such as 12:30 reaches
-                // TryParse as just "12".
+                // The value keeps its own colons, so a time such as 12:30 reaches TryParse whole.
                 if (DateTime.TryParse((string)GetExtendedArguments(arguments)[ExtendedArguments.LaunchTime], out launchTime))
                 {
                     return launchTime;
