@@ -39,7 +39,9 @@ namespace Torritix.Obviria.FrameworkCore.RequestHandler
             // objUri must be absolute, since Host throws on a relative Uri.
             if (_HostNameToProviderFactoryMap.TryGetValue(objUri.Host, out var objPathHandlerFactory))
             {
-                return objPathHandlerFactory.GetUriPathHandler(objUri.Scheme).Handle(objUri.AbsolutePath);
+                // The path is unescaped, so the provider gets arguments and method names as they
+                // were meant.
+                return objPathHandlerFactory.GetUriPathHandler(objUri.Scheme).Handle(Uri.UnescapeDataString(objUri.AbsolutePath));
             }
 
             throw new System.ArgumentException("Host name in '" + objUri.OriginalString + "' is not supported by 'UriHandler'");

@@ -36,6 +36,7 @@ namespace Torritix.Obviria.FrameworkCore.Tests
             Assert.Equal("5", objHandler.Handle(new Uri("demo://calc/Add/2/3")));
             Assert.Equal("demo", objFactory.Scheme);
             Assert.Equal("pong", objHandler.Handle(new Uri("http://calc/Ping")));
+            Assert.Equal("5", objHandler.Handle(new Uri("demo://calc/Add/2/%2B3")));
         }
 
         [Fact]
