@@ -235,11 +235,11 @@ namespace Torritix.Obviria.FrameworkCore.Sens
             // Entire function requires synchronization.
             lock (_subscriptions)
             {
-                // Count is read again on each pass while entries are removed by index.
+                // Entries are removed by index from the last one down, so none is skipped.
                 if (_subscriptions.Count > 0)
                 {
                     // Remove all subscriptions...
-                    for (var i = 0; i < _subscriptions.Count; i++)
+                    for (var i = _subscriptions.Count - 1; i >= 0; i--)
                     {
                         _subscriptions.Remove(i);
                     }

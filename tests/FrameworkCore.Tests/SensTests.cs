@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using COMAdmin;
 using Torritix.Obviria.FrameworkCore.Sens;
@@ -55,8 +56,12 @@ namespace Torritix.Obviria.FrameworkCore.Tests
             Assert.Equal(SensEventType.Logon, objReceived.Event);
             Assert.Equal(2u, objReceived.UserSessionID);
 
+            // A second entry in the collection is removed as well.
+            var objSubscriptions = (ICatalogCollection)typeof(SensEvents).GetField("_subscriptions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(objEvents);
+            objSubscriptions.Add();
             objEvents.Stop();
             Assert.Null(FindSubscriber("SensTest"));
+            Assert.Equal(0, objSubscriptions.Count);
         }
 
         [Fact]
