@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace Torritix.Obviria.FrameworkCore
 {
@@ -227,13 +228,15 @@ namespace Torritix.Obviria.FrameworkCore
                 throw new ArgumentException("Value must not be null or empty");
             }
 
-            // Collects leading digits and dots only. A sign or leading space leaves the number
-            // empty, and "KB" alone throws FormatException.
+            // Collects leading digits, dots and the current culture's decimal separator only. A
+            // sign or leading space leaves the number empty, and "KB" alone throws FormatException.
+            string strDecimalSeparator = NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
             int index = 0;
-            for (; index < strValue.Length && (char.IsDigit(strValue[index]) || strValue[index] == '.'); index++) { };
+            for (; index < strValue.Length && (char.IsDigit(strValue[index]) || strValue[index] == '.' || strValue[index] == strDecimalSeparator[0]); index++) { };
 
-            // Convert.ToDecimal uses the current culture's number format.
-            decimal decValue = Convert.ToDecimal(strValue.Substring(0, index));
+            // Both a dot and the current culture's decimal separator read as the decimal point, so
+            // "1.5 GB" and this class's own output, such as "1,5 GB", parse in any culture.
+            decimal decValue = Convert.ToDecimal(strValue.Substring(0, index).Replace(strDecimalSeparator, "."), CultureInfo.InvariantCulture);
             // Units are case-sensitive, and surrounding spaces are trimmed. E.g. "1.5KB" and "1.5
             // KB" both give 1536.
             switch (strValue.Substring(index).Trim())

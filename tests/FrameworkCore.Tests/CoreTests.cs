@@ -225,6 +225,13 @@ namespace Torritix.Obviria.FrameworkCore.Tests
             Assert.Equal(new SizeUnit(1), SizeUnit.Parse("1.7"));
             Assert.Equal(new SizeUnit(3L << 40), SizeUnit.Parse("3 TB"));
 
+            // Where the decimal separator is a comma, a dot still reads as one, and the class's
+            // own output parses back.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            Assert.Equal(1610612736L, (long)SizeUnit.Parse("1.5 GB"));
+            Assert.Equal(new SizeUnit(1536), SizeUnit.Parse(new SizeUnit(1536).ToString()));
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+
             Assert.Throws<ArgumentException>(() => SizeUnit.Parse(""));
             Assert.Throws<ArgumentOutOfRangeException>(() => SizeUnit.Parse("5 XB"));
             Assert.Throws<ArgumentOutOfRangeException>(() => SizeUnit.Parse("5 kb"));
