@@ -235,22 +235,30 @@ namespace Torritix.Obviria.FrameworkCore.Threading
         public static void GoOn(Task objTask)
         {
             // Only the transition from zero to one resets the event, so WaitAll blocks until the
-            // matching decrement back to zero.
-            if (System.Threading.Interlocked.Increment(ref _RunningTaskCount) == 1)
+            // matching decrement back to zero. Each count change and its Reset or Set happen under
+            // one lock, so a late Set cannot follow a new task's Reset.
+            lock (_AllCompleteEvent)
             {
-                _AllCompleteEvent.Reset();
+                if (System.Threading.Interlocked.Increment(ref _RunningTaskCount) == 1)
+                {
+                    _AllCompleteEvent.Reset();
+                }
             }
 
             // Runs whether the task succeeds, faults or is cancelled, so every increment is always
             // paired with a decrement.
             objTask.ContinueWith(task =>
                 {
-                    if (System.Threading.Interlocked.Decrement(ref _RunningTaskCount) == 0)
+                    lock (_AllCompleteEvent)
                     {
-                        _AllCompleteEvent.Set();
+                        if (System.Threading.Interlocked.Decrement(ref _RunningTaskCount) == 0)
+                        {
+                            _AllCompleteEvent.Set();
+                        }
                     }
                 }, TaskContinuationOptions.ExecuteSynchronously);
-            objTask.ContinueWith(task => { }, TaskContinuationOptions.NotOnRanToCompletion | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.ExecuteSynchronously);
+            // Reading the exception of a faulted task marks it observed.
+            objTask.ContinueWith(task => { _ = task.Exception; }, TaskContinuationOptions.NotOnRanToCompletion | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.ExecuteSynchronously);
         }
 
         /// <summary>
@@ -294,6 +302,9 @@ namespace Torritix.Obviria.FrameworkCore.Threading
                     throw new OperationCanceledException(sCancellationToken);
                 }
             }
+
+            // Rethrows the error of the task that finished inside the grace period.
+            await objTask;
         }
 
         /// <summary>

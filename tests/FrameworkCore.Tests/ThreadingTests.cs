@@ -102,6 +102,7 @@ namespace Torritix.Obviria.FrameworkCore.Tests
             using (var objCancel = new CancellationTokenSource())
             {
                 Assert.Equal(3, await Task.FromResult(3).AsCancellable(objCancel.Token, TimeSpan.FromSeconds(5)));
+                await Assert.ThrowsAsync<TimeoutException>(() => Task.FromException(new TimeoutException()).AsCancellable(objCancel.Token, TimeSpan.FromSeconds(5)));
 
                 var objStuck = new TaskCompletionSource<int>();
                 Task<int> objCancellable = objStuck.Task.AsCancellable(objCancel.Token, TimeSpan.FromMilliseconds(50));
