@@ -141,8 +141,11 @@ namespace Torritix.Obviria.FrameworkCore.Threading
             }
 
             // The handle is disposed once End passes this point, so it must not be waited on
-            // afterwards.
-            objResultEx._AsyncWaitHandle?.Dispose();
+            // afterwards. Disposing under Complete's lock waits for its Set to finish first.
+            lock (objResultEx._SyncRoot)
+            {
+                objResultEx._AsyncWaitHandle?.Dispose();
+            }
 
             if (null != objResultEx.Exception)
             {

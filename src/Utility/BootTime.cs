@@ -47,16 +47,16 @@ namespace Torritix.Obviria.FrameworkCore.Utility
 
         public static bool IsBootTimeUtcEqual(DateTime comparisonTimeUtc)
         {
-            GetUtcBootTime();
+            DateTime bootTime = GetUtcBootTime();
             // Within 5 seconds either side counts as equal, absorbing jitter between separate
             // boot-time computations.
-            return (comparisonTimeUtc >= _BootTime - BOOT_TIME_TOLERANCE) && (comparisonTimeUtc <= _BootTime + BOOT_TIME_TOLERANCE);
+            return (comparisonTimeUtc >= bootTime - BOOT_TIME_TOLERANCE) && (comparisonTimeUtc <= bootTime + BOOT_TIME_TOLERANCE);
         }
 
         public static bool IsBootTimeUtcLess(DateTime comparisonTimeUtc)
         {
-            GetUtcBootTime();
-            return comparisonTimeUtc <= (_BootTime + BOOT_TIME_TOLERANCE);
+            DateTime bootTime = GetUtcBootTime();
+            return comparisonTimeUtc <= (bootTime + BOOT_TIME_TOLERANCE);
         }
     }
 }
