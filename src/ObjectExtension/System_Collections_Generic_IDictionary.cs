@@ -54,9 +54,9 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
             TValue varBaseValue;
             if (objDict.TryGetValue(varKey, out varBaseValue))
             {
-                // A stored null passes for any TResult, and for a value-type TResult the cast then
-                // throws NullReferenceException.
-                if (varBaseValue is TResult || varBaseValue == null)
+                // A stored null passes only for a TResult that can hold null; for a value-type
+                // TResult it gives false.
+                if (varBaseValue is TResult || (varBaseValue == null && default(TResult) == null))
                 {
                     varValue = (TResult)varBaseValue;
                     return true;

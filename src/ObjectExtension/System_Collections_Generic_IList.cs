@@ -59,9 +59,10 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
             {
                 int iItemCount = objValue.Count;
                 int iError = 0;
-                // Each item adds iGroupCount-1 to the error, and a group closes once twice the
-                // error reaches the item count. For 10 items and 3 groups the groups hold 3, 4 and
-                // 3 items.
+                // A Bresenham line over the item indices: each item adds iGroupCount-1 to the
+                // error, and a group closes once twice the error reaches the item count less one.
+                // The last item always stays in the final group. For 10 items and 3 groups the
+                // groups hold 3, 4 and 3 items.
                 int iDeltaError = iGroupCount - 1;
                 List<T> objGroup = new List<T>();
                 for (int iI = 0; iI < iItemCount; iI++)
@@ -69,10 +70,10 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
                     objGroup.Add(objValue[iI]);
                     iError += iDeltaError;
 
-                    if ((iError << 1) >= iItemCount)
+                    if (iI < iItemCount - 1 && (iError << 1) >= iItemCount - 1)
                     {
                         yield return objGroup;
-                        iError -= iItemCount;
+                        iError -= iItemCount - 1;
                         objGroup = new List<T>();
                     }
                 }

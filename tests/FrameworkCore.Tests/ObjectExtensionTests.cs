@@ -51,6 +51,7 @@ namespace Torritix.Obviria.FrameworkCore.Tests
             Assert.False(objDict.TryGetValue("number", out string strWrongType));
             Assert.Null(strWrongType);
             Assert.True(objDict.TryGetValue("null", out string strNull));
+            Assert.False(objDict.TryGetValue("null", out int iNull));
             Assert.False(objDict.TryGetValue("missing", out string strMissing));
 
             Assert.Equal(5, objDict.GetValue("number", (object)0));
@@ -102,8 +103,9 @@ namespace Torritix.Obviria.FrameworkCore.Tests
         {
             var objGroups = Enumerable.Range(0, 10).ToList().BresenhamGroup(3).ToList();
 
-            Assert.Equal(3, objGroups.Count);
+            Assert.Equal(new[] { 3, 4, 3 }, objGroups.Select(group => group.Count));
             Assert.Equal(Enumerable.Range(0, 10), objGroups.SelectMany(group => group));
+            Assert.Equal(new[] { 1, 2, 1 }, Enumerable.Range(0, 4).ToList().BresenhamGroup(3).Select(group => group.Count));
             Assert.Single(new List<int>().BresenhamGroup(3));
             Assert.Empty(new List<int> { 1 }.BresenhamGroup(0));
         }
