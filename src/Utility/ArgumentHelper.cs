@@ -29,7 +29,7 @@ namespace Torritix.Obviria.FrameworkCore.Utility
         {
             // Produces "protocol: action type"; the colon sits on the protocol, so after splitting
             // on spaces the action is at index 1 and the type at index 2.
-            return string.Format(string.Format("{0}: {1} {2}", protocol, action, notificationType));
+            return string.Format("{0}: {1} {2}", protocol, action, notificationType);
         }
 
         public static string AddExtendedArgsToNotificationArgsString(string notificationArgs, Dictionary<ExtendedArguments, object> extendedArguments)
@@ -39,7 +39,7 @@ namespace Torritix.Obviria.FrameworkCore.Utility
             var formatted = extendedArguments == null ? null : extendedArguments.Select(kvp => string.Format("{0}:{1}", kvp.Key, kvp.Value));
             // With null or empty extended arguments the result still ends with the "-ext" token,
             // because only trailing spaces are trimmed.
-            return string.Format(notificationArgs + " " + EXTENDED_ARGUMENT_DELIMITER + " " + string.Join(" ", formatted ?? new string[0])).Trim();
+            return (notificationArgs + " " + EXTENDED_ARGUMENT_DELIMITER + " " + string.Join(" ", formatted ?? new string[0])).Trim();
         }
         
         public static string BuildNotificationArgsString(string protocol,
@@ -47,7 +47,7 @@ namespace Torritix.Obviria.FrameworkCore.Utility
             ToastType toastType,
             NotificationExecuteType notificationExecuteType)
         {
-            return string.Format(string.Format("{0}: {1} {2} {3}", protocol, action, toastType, notificationExecuteType));
+            return string.Format("{0}: {1} {2} {3}", protocol, action, toastType, notificationExecuteType);
         }
 
         public static string BuildNotificationArgsString(string protocol,
@@ -57,7 +57,7 @@ namespace Torritix.Obviria.FrameworkCore.Utility
             // The XML is Base64 encoded so it forms one token with no spaces; the recreate check
             // below also URL-unescapes it before decoding.
             string xdb64encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(xmlDoc));
-            return string.Format(string.Format("{0}: {1} {2}", protocol, action, xdb64encoded));
+            return string.Format("{0}: {1} {2}", protocol, action, xdb64encoded);
         }
 
         public static bool IsValidNotificationArgs(string[] notificationArgs)
@@ -136,9 +136,16 @@ namespace Torritix.Obviria.FrameworkCore.Utility
 
 
             string urlencoded = Uri.UnescapeDataString(notificationArgs[ARG2_INDEX]);
-            // Bad Base64 throws FormatException here instead of returning false, so callers can
-            // see an exception from this check.
-            string xmlContent = Encoding.UTF8.GetString(Convert.FromBase64String(urlencoded));
+            string xmlContent;
+            try
+            {
+                xmlContent = Encoding.UTF8.GetString(Convert.FromBase64String(urlencoded));
+            }
+            catch (FormatException)
+            {
+                // Text that is not Base64 is not valid recreate arguments.
+                return false;
+            }
 
             XmlDocument xmlDoc;
             if (!TolerantXmlTextReader.TryParseXml(xmlContent, out xmlDoc))

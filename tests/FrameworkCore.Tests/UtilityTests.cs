@@ -54,7 +54,7 @@ namespace Torritix.Obviria.FrameworkCore.Tests
             string[] strarrMalformed = Split(ArgumentHelper.BuildNotificationArgsString("app", ActionArgument.ReCreate, "<toast><text></toast>"));
             Assert.False(ArgumentHelper.IsValidReCreateNotificationArgs(strarrMalformed));
             Assert.Null(ArgumentHelper.GetReCreateNotificationXml(strarrMalformed));
-            Assert.Throws<FormatException>(() => ArgumentHelper.IsValidReCreateNotificationArgs(new[] { "app:", "ReCreate", "not base64!" }));
+            Assert.False(ArgumentHelper.IsValidNotificationArgs(new[] { "app:", "ReCreate", "not base64!" }));
         }
 
         [Fact]
