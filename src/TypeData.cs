@@ -189,7 +189,12 @@ namespace Torritix.Obviria.FrameworkCore
             }
             set
             {
-                _ValueArray[(int)eIndex] = value;
+                // Under the lock that EnsuredGetSafe grows the array with, so the value is not
+                // written to an array that is being replaced.
+                lock (_ValueArraySync)
+                {
+                    _ValueArray[(int)eIndex] = value;
+                }
             }
         }
 
@@ -207,7 +212,10 @@ namespace Torritix.Obviria.FrameworkCore
             }
             set
             {
-                _ValueArray[iIndex] = value;
+                lock (_ValueArraySync)
+                {
+                    _ValueArray[iIndex] = value;
+                }
             }
         }
 

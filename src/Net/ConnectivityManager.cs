@@ -469,16 +469,20 @@ namespace Torritix.Obviria.FrameworkCore.Net
             IConnectivityStatus currentConnectivityStatus = this.GetConnectivityStatus();
 
             // The first notification always fires because there is no previous status yet; after
-            // that only a change in cost or connection status raises the event.
-            bool isChanged = this.PreviousConnectivityStatus == null ||
-                currentConnectivityStatus.Cost != this.PreviousConnectivityStatus.Cost
-                || currentConnectivityStatus.ConnectionStatus != this.PreviousConnectivityStatus.ConnectionStatus;
-            if (isChanged)
+            // that only a change in cost or connection status raises the event. The check and the
+            // update run under one lock, so two event threads cannot both report one change.
+            lock (_statusLock)
             {
-                // The stored status is replaced before the event is raised, so a handler that
-                // triggers another check compares against the new value.
-                this.PreviousConnectivityStatus = currentConnectivityStatus;
-                this.EventConnectionChanged?.Invoke(this, new ConnectionEventArg(currentConnectivityStatus));
+                bool isChanged = this.PreviousConnectivityStatus == null ||
+                    currentConnectivityStatus.Cost != this.PreviousConnectivityStatus.Cost
+                    || currentConnectivityStatus.ConnectionStatus != this.PreviousConnectivityStatus.ConnectionStatus;
+                if (isChanged)
+                {
+                    // The stored status is replaced before the event is raised, so a handler that
+                    // triggers another check compares against the new value.
+                    this.PreviousConnectivityStatus = currentConnectivityStatus;
+                    this.EventConnectionChanged?.Invoke(this, new ConnectionEventArg(currentConnectivityStatus));
+                }
             }
         }
 

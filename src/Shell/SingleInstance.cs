@@ -370,8 +370,10 @@ namespace Torritix.Obviria.FrameworkCore.Shell
 
                 // Unregister the wait handle for the first instance activation event.
                 _FirstInstanceActivateCallbackHandle?.Unregister(_FirstInstanceActivateEvent);
-                _FirstInstanceActivateEvent.Dispose();
             }
+
+            // Every launch opened the activation event, so every launch closes it.
+            _FirstInstanceActivateEvent.Dispose();
 
             // Closing the handle without releasing it is the path for later launches, which never
             // owned the mutex.
