@@ -91,9 +91,9 @@ namespace Torritix.Obviria.FrameworkCore
                 return original;
             }
 
-            // count holds the match position, using OrdinalIgnoreCase.
-            int count = original.IndexOf(pattern, StringComparison.OrdinalIgnoreCase);
-            if (count < 0)
+            // Matches use OrdinalIgnoreCase.
+            int index = original.IndexOf(pattern, StringComparison.OrdinalIgnoreCase);
+            if (index < 0)
             {
                 return original;
             }
@@ -104,7 +104,7 @@ namespace Torritix.Obviria.FrameworkCore
                 replacement = string.Empty;
             }
 
-            if (count == 0)
+            if (index == 0)
             {
                 if (pattern.Length == original.Length)
                 {
@@ -116,12 +116,12 @@ namespace Torritix.Obviria.FrameworkCore
                 return replacement + StringEx.Replace(original.Substring(pattern.Length), pattern, replacement);
             }
 
-            if (count + pattern.Length == original.Length)
+            if (index + pattern.Length == original.Length)
             {
-                return original.Substring(0, count) + replacement;
+                return original.Substring(0, index) + replacement;
             }
 
-            return original.Substring(0, count) + replacement + StringEx.Replace(original.Substring(count + pattern.Length), pattern, replacement);
+            return original.Substring(0, index) + replacement + StringEx.Replace(original.Substring(index + pattern.Length), pattern, replacement);
         }
     }
 }

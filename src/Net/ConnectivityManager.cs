@@ -97,7 +97,7 @@ namespace Torritix.Obviria.FrameworkCore.Net
                 // times.
                 if (this._isMonitoring)
                 {
-                    this.UnubscribeNetworkChangedEvent();
+                    this.UnsubscribeNetworkChangedEvent();
                     this._isMonitoring = false;
                 }
             }
@@ -358,7 +358,7 @@ namespace Torritix.Obviria.FrameworkCore.Net
         /// <summary>
         /// Unsubscribe to network change event.
         /// </summary>
-        private void UnubscribeNetworkChangedEvent()
+        private void UnsubscribeNetworkChangedEvent()
         {
             try
             {

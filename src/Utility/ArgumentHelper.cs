@@ -135,11 +135,11 @@ namespace Torritix.Obviria.FrameworkCore.Utility
             }
 
 
-            string urlencoded = Uri.UnescapeDataString(notificationArgs[ARG2_INDEX]);
+            string base64Encoded = Uri.UnescapeDataString(notificationArgs[ARG2_INDEX]);
             string xmlContent;
             try
             {
-                xmlContent = Encoding.UTF8.GetString(Convert.FromBase64String(urlencoded));
+                xmlContent = Encoding.UTF8.GetString(Convert.FromBase64String(base64Encoded));
             }
             catch (FormatException)
             {
@@ -231,8 +231,8 @@ namespace Torritix.Obviria.FrameworkCore.Utility
 
             // Decoding is done again because the validity check above does not return the parsed
             // content.
-            string urlencoded = Uri.UnescapeDataString(arguments[ARG2_INDEX]);
-            string xmlContent = Encoding.UTF8.GetString(Convert.FromBase64String(urlencoded));
+            string base64Encoded = Uri.UnescapeDataString(arguments[ARG2_INDEX]);
+            string xmlContent = Encoding.UTF8.GetString(Convert.FromBase64String(base64Encoded));
 
             XmlDocument xmlDoc;
             if (!TolerantXmlTextReader.TryParseXml(xmlContent, out xmlDoc))
