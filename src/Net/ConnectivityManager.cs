@@ -65,8 +65,7 @@ namespace Torritix.Obviria.FrameworkCore.Net
         {
             // Creates the Network List Manager COM object by its class ID, so the object is bound
             // when the manager is constructed, not when monitoring starts.
-            var nlmManager = Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("DCB00C01-570F-4A9B-8D69-199FDBA5723B")));
-            this._nlmManager = (NETWORKLIST.NetworkListManager)nlmManager;
+            this._nlmManager = (NETWORKLIST.NetworkListManager)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("DCB00C01-570F-4A9B-8D69-199FDBA5723B")));
         }
 
         public void StartEventMonitoring()

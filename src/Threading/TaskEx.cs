@@ -289,12 +289,10 @@ namespace Torritix.Obviria.FrameworkCore.Threading
             using (sCancellationToken.Register(
                 completion => Task.Delay(sGracePeriod).ContinueWith(task => ((TaskCompletionSource<bool>)completion).TrySetResult(true)), objGraceCompletion))
             {
-                object objFirstCompletion = objTask;
-
                 // ConfigureAwait(false) keeps the continuation off the caller's context, so a
                 // blocking wait on it there cannot deadlock.
                 var objActualTask = await Task.WhenAny(objTask, objGraceCompletion.Task).ConfigureAwait(false);
-                if (objFirstCompletion != objActualTask)
+                if (objTask != objActualTask)
                 {
                     // The abandoned task is handed to GoOn so that WaitAll still waits for it
                     // after the caller has moved on.
@@ -319,10 +317,8 @@ namespace Torritix.Obviria.FrameworkCore.Threading
             using (sCancellationToken.Register(
                 completion => Task.Delay(sGracePeriod).ContinueWith(task => ((TaskCompletionSource<bool>)completion).TrySetResult(true)), objGraceCompletion))
             {
-                object objFirstCompletion = objTask;
-
                 var objActualTask = await Task.WhenAny(objTask, objGraceCompletion.Task).ConfigureAwait(false);
-                if (objFirstCompletion != objActualTask)
+                if (objTask != objActualTask)
                 {
                     GoOn(objTask);
                     throw new OperationCanceledException(sCancellationToken);
